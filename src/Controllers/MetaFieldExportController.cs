@@ -10,7 +10,6 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Framework.ApiUtils.Utils;
-using GALREVAN.Framework.Exceptions;
 using GALREVAN.Framework.Hangfire;
 using GALREVAN.Framework.Models.Metadata;
 using GALREVAN.Metadata.ExportBusiness;

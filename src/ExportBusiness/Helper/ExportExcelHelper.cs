@@ -1,0 +1,22 @@
+using Microsoft.AspNetCore.Http;
+
+namespace GALREVAN.Metadata.ExportBusiness.Helper;
+
+public static class ExportExcelHelper
+{
+    /// <summary>The packaged template, copied beside the application.</summary>
+    public static string GetTemplateFilePath() =>
+        Path.Combine(AppContext.BaseDirectory, "Templates", "MetaFieldTemplateFile.xlsx");
+
+    /// <summary>Copies the template beside the target file and returns the copy's path.</summary>
+    public static string CreateFileVirtual(string rootPath, string fileName)
+    {
+        var path = Path.Combine(rootPath, $"virtual_{fileName}");
+        File.Copy(GetTemplateFilePath(), path, true);
+        return path;
+    }
+
+    /// <summary>rootPath with the upload's own file name.</summary>
+    public static string GetPathByFile(string rootPath, IFormFile file) =>
+        Path.Combine(rootPath, Path.GetFileName(file.FileName));
+}
