@@ -11,5 +11,6 @@ public static class MetadataContentComponents
     public static IServiceCollection RegisterMetadataContentComponents(this IServiceCollection services, IConfiguration configuration) =>
         services.AddDbContext<MetadataDbContext>(options => options.UseSqlite(configuration.GetConnectionString("Metadata")))
             .AddScoped<IMetaClassService, MetaClassService>()
-            .AddScoped<IMetaClassImportExportService, MetaClassImportExportService>();
+            .AddScoped<IMetaClassImportExportService, MetaClassImportExportService>()
+            .AddScoped<IMetaFieldExportService, MetaFieldExportService>();
 }
