@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 using GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Framework.Hangfire;
 using GALREVAN.Metadata.Business;
-using GALREVAN.Metadata.ExportApis;
 using Hangfire;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,8 +44,8 @@ public class ApiFixture : WebApplicationFactory<Program>
         Assert.Equal("Succeeded", connection.GetStateData(queued.JobId)?.Name);
     }
 
-    /// <summary>Runs the file job of url, then asks again without force: the answer is finished, with the link of the file.</summary>
-    public async Task<string> RunFileJobAsync(HttpClient client, Func<bool, Task<HttpResponseMessage>> request)
+    /// <summary>Runs the file job of request with force, then asks again without force: the answer is finished, with the link of the file.</summary>
+    public static async Task<string> RunFileJobAsync(Func<bool, Task<HttpResponseMessage>> request)
     {
         await WaitForJobAsync(await ReadJobAsync(await request(true)));
         var finished = await ReadJobAsync(await request(false));

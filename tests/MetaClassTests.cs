@@ -1,6 +1,4 @@
 using System.Net;
-using System.Net.Http.Json;
-using GALREVAN.Framework.ApiUtils.Responses;
 using GALREVAN.Metadata.Entities;
 
 namespace GALREVAN.Metadata.ExportApis.Tests;
@@ -59,7 +57,7 @@ public class MetaClassTests
         var metaClass = NewClass("ORD", "Order, with comma");
         await _api.SeedAsync(metaClass, NewClass("CUST", "Customer"));
 
-        var link = await _api.RunFileJobAsync(_client, force => _client.GetAsync($"v1/metaclass/export/{metaClass.Id}/as-csv?force={force}"));
+        var link = await ApiFixture.RunFileJobAsync(force => _client.GetAsync($"v1/metaclass/export/{metaClass.Id}/as-csv?force={force}"));
 
         Assert.EndsWith($"/exports/{_applicationId}/metaclass_{metaClass.Id}_{DateTime.Now:yyyyMMdd}.csv", link);
         var csv = await _client.GetStringAsync(link);
@@ -71,7 +69,7 @@ public class MetaClassTests
     {
         await _api.SeedAsync(NewClass("A", "Alpha"), NewClass("B", "Beta"), NewClass("C", "Gamma"));
 
-        var link = await _api.RunFileJobAsync(_client, force => _client.GetAsync($"api/v1/metaclass/export/as-csv?force={force}&sort=-Code&pageSize=2"));
+        var link = await ApiFixture.RunFileJobAsync(force => _client.GetAsync($"api/v1/metaclass/export/as-csv?force={force}&sort=-Code&pageSize=2"));
 
         var lines = (await _client.GetStringAsync(link)).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal(new[] { "C", "B" }, lines.Skip(1).Select(x => x.Split(',')[1]));

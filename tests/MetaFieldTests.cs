@@ -50,7 +50,7 @@ public class MetaFieldTests
     {
         await SeedFieldsAsync();
 
-        var link = await _api.RunFileJobAsync(_client, force => _client.GetAsync($"v1/metaclasses/{_metaClass.Id}/metafields/export-file?force={force}"));
+        var link = await ApiFixture.RunFileJobAsync(force => _client.GetAsync($"v1/metaclasses/{_metaClass.Id}/metafields/export-file?force={force}"));
 
         var rows = ReadRows(await _client.GetStreamAsync(link));
         Assert.Equal(new[] { "Code", "Name", "DataType", "IsRequired", "" }, rows[0]);
@@ -73,7 +73,7 @@ public class MetaFieldTests
     {
         object[][] rows = { new object[] { "EMAIL", "", "string", true }, new object[] { "AGE", "Age", "int", false }, new object[] { "EMAIL", "Mail", "string", false } };
 
-        var link = await _api.RunFileJobAsync(_client, force =>
+        var link = await ApiFixture.RunFileJobAsync(force =>
         {
             var form = WorkbookForm(rows);
             form.Add(new StringContent(force.ToString()), "Force");
