@@ -113,6 +113,7 @@ public class MetaFieldExportService : IMetaFieldExportService
             DataType = row.Cell(3).GetString().Trim(),
             IsRequired = bool.TryParse(row.Cell(4).GetString(), out var isRequired) && isRequired
         }, Errors: new List<string>())).ToList();
+        var repeatedCodes = rows.GroupBy(x => x.MetaField.Code).Where(x => x.Count() > 1).Select(x => x.Key).ToHashSet();
 
         foreach (var (_, metaField, errors) in rows)
         {
@@ -131,7 +132,7 @@ public class MetaFieldExportService : IMetaFieldExportService
                 errors.Add("DataType is required.");
             }
 
-            if (metaField.Code != string.Empty && rows.Count(x => x.MetaField.Code == metaField.Code) > 1)
+            if (metaField.Code != string.Empty && repeatedCodes.Contains(metaField.Code))
             {
                 errors.Add($"Code {metaField.Code} is repeated in the file.");
             }
