@@ -53,8 +53,7 @@ public abstract class JobBaseController : ControllerBase
     /// </summary>
     protected JobResponse BuildJobResponseExport(Guid applicationId, string functionName, string fileName, bool force)
     {
-        var folder = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", "exports", applicationId.ToString());
-        Directory.CreateDirectory(folder);
+        var folder = CreateApplicationFolder("exports", applicationId);
 
         if (force)
         {
@@ -70,12 +69,17 @@ public abstract class JobBaseController : ControllerBase
     /// <summary>Saves the upload as wwwroot/{folder}/{applicationId}/{its own file name}; returns that path.</summary>
     protected string SaveFileToDirectory(Guid applicationId, IFormFile file, string folder)
     {
-        var directory = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", folder, applicationId.ToString());
-        Directory.CreateDirectory(directory);
-
-        var path = Path.Combine(directory, Path.GetFileName(file.FileName));
+        var path = Path.Combine(CreateApplicationFolder(folder, applicationId), Path.GetFileName(file.FileName));
         using var stream = System.IO.File.Create(path);
         file.CopyTo(stream);
         return path;
+    }
+
+    /// <summary>The folder wwwroot/{folder}/{applicationId}, made if missing.</summary>
+    private string CreateApplicationFolder(string folder, Guid applicationId)
+    {
+        var directory = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", folder, applicationId.ToString());
+        Directory.CreateDirectory(directory);
+        return directory;
     }
 }
