@@ -85,6 +85,7 @@ public class MetaClassTests
 
         var queued = await ApiFixture.ReadJobAsync(await _client.PostAsync("v1/metaclass/import/as-csv", form));
         await ApiFixture.WaitForJobAsync(queued);
+        Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync($"imports/{_applicationId}/classes.csv")).StatusCode);
 
         var xml = System.Xml.Linq.XElement.Parse(await _client.GetStringAsync("v1/metaclass/export/as-xml"));
         var rows = xml.Elements().ToDictionary(x => x.Element("Code")!.Value);

@@ -15,18 +15,21 @@ public class MetaFieldTests
     private readonly Guid _applicationId = Guid.NewGuid();
     private readonly HttpClient _client;
     private readonly MetaClass _metaClass;
+    private readonly MetaClass _otherClass;
 
     public MetaFieldTests(ApiFixture api)
     {
         _api = api;
         _client = api.CreateClient(_applicationId);
         _metaClass = new MetaClass { Id = Guid.NewGuid(), ApplicationId = _applicationId, Code = "CUST", Name = "Customer" };
+        _otherClass = new MetaClass { Id = Guid.NewGuid(), ApplicationId = _applicationId, Code = "ORD", Name = "Order" };
     }
 
-    private Task SeedFieldsAsync() => _api.SeedAsync(_metaClass,
+    private Task SeedFieldsAsync() => _api.SeedAsync(_metaClass, _otherClass,
         new MetaField { Id = Guid.NewGuid(), MetaClassId = _metaClass.Id, Code = "EMAIL", Name = "E-mail", DataType = "string", IsRequired = true },
         new MetaField { Id = Guid.NewGuid(), MetaClassId = _metaClass.Id, Code = "AGE", Name = "Age", DataType = "int" },
-        new MetaField { Id = Guid.NewGuid(), MetaClassId = Guid.NewGuid(), Code = "OTHER", Name = "Other", DataType = "int" });
+        new MetaField { Id = Guid.NewGuid(), MetaClassId = Guid.NewGuid(), Code = "OTHER", Name = "Other", DataType = "int" },
+        new MetaField { Id = Guid.NewGuid(), MetaClassId = _otherClass.Id, Code = "TOTAL", Name = "Total", DataType = "decimal" });
 
     private static List<string[]> ReadRows(Stream workbookStream)
     {
@@ -51,6 +54,8 @@ public class MetaFieldTests
         await SeedFieldsAsync();
 
         var link = await ApiFixture.RunFileJobAsync(force => _client.GetAsync($"v1/metaclasses/{_metaClass.Id}/metafields/export-file?force={force}"));
+        // Another class's export of the same day is queued for a file of its own.
+        await ApiFixture.WaitForJobAsync(await ApiFixture.ReadJobAsync(await _client.GetAsync($"v1/metaclasses/{_otherClass.Id}/metafields/export-file?force=false")));
 
         var rows = ReadRows(await _client.GetStreamAsync(link));
         Assert.Equal(new[] { "Code", "Name", "DataType", "IsRequired", "" }, rows[0]);
@@ -69,18 +74,17 @@ public class MetaFieldTests
     }
 
     [Fact]
-    public async Task ValidateFile_WritesEachRowsErrors()
+    public async Task ValidateFile_WritesEachRowsErrorsOfEachUpload()
     {
         object[][] rows = { new object[] { "EMAIL", "", "string", true }, new object[] { "AGE", "Age", "int", false }, new object[] { "EMAIL", "Mail", "string", false } };
 
-        var link = await ApiFixture.RunFileJobAsync(force =>
+        // A second upload of the same day is validated anew, also without Force.
+        foreach (var upload in new[] { new[] { rows[1] }, rows })
         {
-            var form = WorkbookForm(rows);
-            form.Add(new StringContent(force.ToString()), "Force");
-            return _client.PostAsync("v1/metafields/validate-file", form);
-        });
+            await ApiFixture.WaitForJobAsync(await ApiFixture.ReadJobAsync(await _client.PostAsync("v1/metafields/validate-file", WorkbookForm(upload))));
+        }
 
-        var errors = ReadRows(await _client.GetStreamAsync(link)).Select(row => row[4]);
+        var errors = ReadRows(await _client.GetStreamAsync($"validate-file/{_applicationId}/validate_metafield_{DateTime.Now:yyyyMMdd}.xlsx")).Select(row => row[4]);
         Assert.Equal(new[] { "Errors", "Name is required.; Code EMAIL is repeated in the file.", "", "Code EMAIL is repeated in the file." }, errors);
     }
 
@@ -107,12 +111,15 @@ public class MetaFieldTests
     {
         await SeedFieldsAsync();
 
-        var queued = await ApiFixture.ReadJobAsync(await _client.PostAsync($"v1/metaclasses/{_metaClass.Id}/metafields/export-json", null));
-        await ApiFixture.WaitForJobAsync(queued);
-        var json = await _client.GetByteArrayAsync($"exports/{_applicationId}/metafields_{DateTime.Now:yyyyMMdd}.json");
+        foreach (var metaClass in new[] { _metaClass, _otherClass })
+        {
+            await ApiFixture.WaitForJobAsync(await ApiFixture.ReadJobAsync(await _client.PostAsync($"v1/metaclasses/{metaClass.Id}/metafields/export-json", null)));
+        }
+        var json = await _client.GetByteArrayAsync($"exports/{_applicationId}/metafields_{_metaClass.Id}_{DateTime.Now:yyyyMMdd}.json");
 
         var form = new MultipartFormDataContent { { new ByteArrayContent(json), "File", "fields.json" } };
         var read = await (await _client.PostAsync("api/v1/read-json", form)).Content.ReadFromJsonAsync<ResponseList<MetaField>>();
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, (await _client.GetAsync($"read/{_applicationId}/fields.json")).StatusCode);
         Assert.Equal(new[] { "AGE", "EMAIL" }, read!.Data!.Select(x => x.Code));
         Assert.All(read.Data!, x => Assert.Equal(_metaClass.Id, x.MetaClassId));
     }

@@ -35,9 +35,9 @@ public class MetaClassImportController : JobApiControllerBase
         return await ExecuteJobFunction(jobFileInfo, async (_, applicationId, jobFileInfo) =>
             {
                 var file = model.File;
-                // The uploaded file keeps its own name; Path.GetFileName removes any directory
-                // part so it is written inside RootPath.
-                var filePath = Path.Combine(jobFileInfo.RootPath, Path.GetFileName(file.FileName));
+                // The upload is saved under today's name, not the client's, so no file of its
+                // choosing is served from the web root.
+                var filePath = Path.Combine(jobFileInfo.RootPath, jobFileInfo.FileName);
                 using (FileStream fs = System.IO.File.Create(filePath))
                 {
                     file.CopyTo(fs);

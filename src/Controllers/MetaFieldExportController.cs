@@ -48,7 +48,7 @@ public class MetaFieldExportController : JobApiControllerBase
     [Route("metaclasses/{id}/metafields/export-file")]
     public async Task<IActionResult> ExportMetaField(Guid id, [FromQuery] bool force = true)
     {
-        var jobFile = new JobFileInfo(force, nameof(IMetaFieldExportService.SaveToFile), "exports", "export_metafield_", ".xlsx");
+        var jobFile = new JobFileInfo(force, nameof(IMetaFieldExportService.SaveToFile), "exports", $"export_metafield_{id}_", ".xlsx");
 
         var rs = await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
          {
@@ -105,7 +105,9 @@ public class MetaFieldExportController : JobApiControllerBase
     [Route("metafields/validate-file")]
     public async Task<IActionResult> GetFileValidate([FromForm] MetaFieldIExportRequestModel model)
     {
-        var jobFile = new JobFileInfo(model.Force, nameof(IMetaFieldExportService.GetValidatedFile), "validate-file", "validate_metafield_", ".xlsx");
+        // Force is always true for validation: each upload is validated anew, never answered with
+        // the file validated from an earlier upload today.
+        var jobFile = new JobFileInfo(true, nameof(IMetaFieldExportService.GetValidatedFile), "validate-file", "validate_metafield_", ".xlsx");
 
         var rs = await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
         {
@@ -155,10 +157,10 @@ public class MetaFieldExportController : JobApiControllerBase
             // An explicit application id from the request wins; otherwise the caller's own
             // application is used.
             var appId = applicationId ?? user.ApplicationId;
-            // The name carries only the day, e.g. 20240105 gives metafields_20240105.json, so
-            // exports of the same day share a name.
+            // The name carries the class and the day, e.g. metafields_{id}_20240105.json, so
+            // exports of one class on the same day share a name.
             var dtNow = DateTime.Now.ToString("yyyyMMdd");
-            var fileName = $"metafields_{dtNow}.json";
+            var fileName = $"metafields_{id}_{dtNow}.json";
 
             var res = BuildJobResponseExport(appId, nameof(IMetaFieldExportService.ExportJsonMetaFields), fileName, force);
 

@@ -66,10 +66,13 @@ public abstract class JobBaseController : ControllerBase
         return response;
     }
 
-    /// <summary>Saves the upload as wwwroot/{folder}/{applicationId}/{its own file name}; returns that path.</summary>
+    /// <summary>
+    /// Saves the upload as wwwroot/{folder}/{applicationId}/{its own file name without the extension},
+    /// which static files do not serve; returns that path.
+    /// </summary>
     protected string SaveFileToDirectory(Guid applicationId, IFormFile file, string folder)
     {
-        var path = Path.Combine(CreateApplicationFolder(folder, applicationId), Path.GetFileName(file.FileName));
+        var path = Path.Combine(CreateApplicationFolder(folder, applicationId), Path.GetFileNameWithoutExtension(file.FileName));
         using var stream = System.IO.File.Create(path);
         file.CopyTo(stream);
         return path;

@@ -16,7 +16,7 @@ public static class ExportExcelHelper
         return path;
     }
 
-    /// <summary>rootPath with the upload's own file name.</summary>
+    /// <summary>rootPath with the upload's own file name, as .xlsx, so no other type is served.</summary>
     public static string GetPathByFile(string rootPath, IFormFile file) =>
-        Path.Combine(rootPath, Path.GetFileName(file.FileName));
+        Path.Combine(rootPath, Path.ChangeExtension(Path.GetFileName(file.FileName), ".xlsx"));
 }
