@@ -42,7 +42,7 @@ public class MetaClassExportController : ApiControllerBase
                 // The filter query string is JSON that supplies the other query fields; an empty
                 // object is the default. Sort, paging and id list from the query then overwrite
                 // whatever the JSON held for those fields.
-                var condition = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter);
+                var condition = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter) ?? new MetaClassQueryModel();
                 condition.Sort = sort;
                 condition.PageSize = size;
                 condition.CurrentPage = page;

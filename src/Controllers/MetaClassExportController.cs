@@ -46,7 +46,7 @@ public class MetaClassExportController : JobApiControllerBase
         {
             // The filter is a JSON object with the query fields; paging, sort and ids from the
             // query string then replace whatever it held.
-            var queryModel = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter)!;
+            var queryModel = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter) ?? new MetaClassQueryModel();
             queryModel.Sort = sort;
             queryModel.PageSize = size;
             queryModel.CurrentPage = page;
@@ -133,7 +133,7 @@ public class MetaClassExportController : JobApiControllerBase
             {
                 // The filter is parsed inside the callback, so it is only read when a job is
                 // actually queued.
-                var filterObject = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter)!;
+                var filterObject = JsonConvert.DeserializeObject<MetaClassQueryModel>(filter) ?? new MetaClassQueryModel();
 
                 filterObject.Sort = sort;
                 filterObject.PageSize = pageSize;

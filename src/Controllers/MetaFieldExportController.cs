@@ -82,13 +82,16 @@ public class MetaFieldExportController : JobApiControllerBase
 
             var pathTemplateFile = ExportExcelHelper.GetTemplateFilePath();
 
-            // File.Copy without overwrite throws when the target exists, so any earlier copy is
-            // deleted first; each call refreshes the public template from the packaged one.
+            // Any earlier copy is deleted first; each call refreshes the public template from the
+            // packaged one. The copy goes to a file of this request's own and is then moved into
+            // place, so requests at the same time never write one file together.
             if (System.IO.File.Exists(rootPath))
             {
                 System.IO.File.Delete(rootPath);
             }
-            System.IO.File.Copy(pathTemplateFile, rootPath);
+            var copyPath = $"{rootPath}.{Guid.NewGuid():N}";
+            System.IO.File.Copy(pathTemplateFile, copyPath);
+            System.IO.File.Move(copyPath, rootPath, true);
 
             // The URL omits "wwwroot" because static files are served with wwwroot as the web
             // root, so wwwroot/template/MetaFieldTemplateFile.xlsx maps to
@@ -115,11 +118,12 @@ public class MetaFieldExportController : JobApiControllerBase
 
             // The upload must be fully on disk before enqueueing, because the background job reads
             // it from pathUploadFile after this request ends.
-            var stream = System.IO.File.Create(pathUploadFile);
-            await model.File.CopyToAsync(stream);
-            // The stream is disposed before the job is enqueued so the file is flushed and
-            // released; disposal is skipped if CopyToAsync throws.
-            stream?.Dispose();
+            using (var stream = System.IO.File.Create(pathUploadFile))
+            {
+                // The stream is disposed before the job is enqueued so the file is flushed and
+                // released, also when CopyToAsync throws.
+                await model.File.CopyToAsync(stream);
+            }
 
             var filePath = Path.Combine(jobFile.RootPath, jobFile.FileName);
 
