@@ -28,8 +28,7 @@ public class MetaFieldTests
     private Task SeedFieldsAsync() => _api.SeedAsync(_metaClass, _otherClass,
         new MetaField { Id = Guid.NewGuid(), MetaClassId = _metaClass.Id, Code = "EMAIL", Name = "E-mail", DataType = "string", IsRequired = true },
         new MetaField { Id = Guid.NewGuid(), MetaClassId = _metaClass.Id, Code = "AGE", Name = "Age", DataType = "int" },
-        new MetaField { Id = Guid.NewGuid(), MetaClassId = Guid.NewGuid(), Code = "OTHER", Name = "Other", DataType = "int" },
-        new MetaField { Id = Guid.NewGuid(), MetaClassId = _otherClass.Id, Code = "TOTAL", Name = "Total", DataType = "decimal" });
+        new MetaField { Id = Guid.NewGuid(), MetaClassId = _otherClass.Id, Code = "OTHER", Name = "Other", DataType = "int" });
 
     private static List<string[]> ReadRows(Stream workbookStream)
     {
