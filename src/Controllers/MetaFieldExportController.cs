@@ -68,7 +68,7 @@ public class MetaFieldExportController : JobApiControllerBase
 
     [HttpGet]
     [Route("metafields/template-file")]
-    public async Task<IActionResult> ExportTempalte()
+    public async Task<IActionResult> ExportTemplate()
     {
         var rs = await ExecuteFunction(async (user, applicationId) =>
         {
