@@ -27,7 +27,7 @@ public class JobApiControllerBase : JobBaseController
         {
             // The applicationId from the request takes priority; the user's own application is
             // used only when it is null.
-            var applicationid = applicationId ?? user.ApplicationId;
+            var appId = applicationId ?? user.ApplicationId;
 
             if (HangfireHelper.IsJobRunning(jobFileInfo.FunctionName))
             {
@@ -36,7 +36,7 @@ public class JobApiControllerBase : JobBaseController
 
             // Files live under wwwroot/{FolderFile}/{applicationId}, so each application gets its
             // own folder and the returned links can be served directly.
-            jobFileInfo.RootPath = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", jobFileInfo.FolderFile, applicationid.ToString());
+            jobFileInfo.RootPath = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", jobFileInfo.FolderFile, appId.ToString());
             if (!Directory.Exists(jobFileInfo.RootPath))
             {
                 Directory.CreateDirectory(jobFileInfo.RootPath);
@@ -54,10 +54,10 @@ public class JobApiControllerBase : JobBaseController
                 return await Task.FromResult(JobResponse.CreateFinishResponse(
                     "Job done"
                     , string.Empty
-                    , $"{Request.Scheme}://{Request.Host}/{jobFileInfo.FolderFile}/{applicationid}/{jobFileInfo.FileName}"));
+                    , $"{Request.Scheme}://{Request.Host}/{jobFileInfo.FolderFile}/{appId}/{jobFileInfo.FileName}"));
             }
 
-            var jobId = await func.Invoke(user, applicationid, jobFileInfo);
+            var jobId = await func.Invoke(user, appId, jobFileInfo);
 
             return await Task.FromResult(JobResponse.CreateQueuedResponse(string.Empty, jobId));
         });

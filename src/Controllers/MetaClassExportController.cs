@@ -106,12 +106,12 @@ public class MetaClassExportController : JobApiControllerBase
         // The id is part of the file name, so each class has its own daily file, while the
         // function name is shared by all of them for the running-job check.
         var jobFileInfo = new JobFileInfo(force, "ExportCsvMetaClass", "exports", $"metaclass_{id}_", ".csv");
-        return await ExecuteJobFunction(jobFileInfo, async (_, applicationid, fileInfo) =>
+        return await ExecuteJobFunction(jobFileInfo, async (_, applicationId, fileInfo) =>
             {
                 // The arguments in the expression are stored by Hangfire when the job is queued,
                 // so the path and name captured here are the ones the job uses.
                 var jobId = BackgroundJob.Enqueue(
-                    () => _metaClassImportExportService.ExportCsvMetaClass(applicationid, id, fileInfo.RootPath, fileInfo.FileName));
+                    () => _metaClassImportExportService.ExportCsvMetaClass(applicationId, id, fileInfo.RootPath, fileInfo.FileName));
 
                 return await Task.FromResult(jobId);
             }
@@ -129,7 +129,7 @@ public class MetaClassExportController : JobApiControllerBase
         // All filtered exports share one daily file name, so a different filter on the same day
         // gets the earlier file back unless force is set.
         var jobFileInfo = new JobFileInfo(force, "ExportCsvMetaClasses", "exports", $"metaclasses_", ".csv");
-        return await ExecuteJobFunction(jobFileInfo, async (_, applicationid, fileInfo) =>
+        return await ExecuteJobFunction(jobFileInfo, async (_, applicationId, fileInfo) =>
             {
                 // The filter is parsed inside the callback, so it is only read when a job is
                 // actually queued.
@@ -142,7 +142,7 @@ public class MetaClassExportController : JobApiControllerBase
 
                 var jobId = BackgroundJob.Enqueue(
                     () =>
-                        _metaClassImportExportService.ExportCsvMetaClasses(applicationid, filterObject, fileInfo.RootPath, fileInfo.FileName));
+                        _metaClassImportExportService.ExportCsvMetaClasses(applicationId, filterObject, fileInfo.RootPath, fileInfo.FileName));
 
                 return await Task.FromResult(jobId);
             }
