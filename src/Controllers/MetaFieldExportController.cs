@@ -50,7 +50,7 @@ public class MetaFieldExportController : JobApiControllerBase
     {
         var jobFile = new JobFileInfo(force, nameof(IMetaFieldExportService.SaveToFile), "exports", $"export_metafield_{id}_", ".xlsx");
 
-        var rs = await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
+        return await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
          {
              var pathVirtualFile = ExportExcelHelper.CreateFileVirtual(jobFileInfo.RootPath, jobFileInfo.FileName);
              var filePath = Path.Combine(jobFileInfo.RootPath, jobFileInfo.FileName);
@@ -62,15 +62,13 @@ public class MetaFieldExportController : JobApiControllerBase
 
              return await Task.FromResult(job);
          });
-
-        return rs;
     }
 
     [HttpGet]
     [Route("metafields/template-file")]
     public async Task<IActionResult> ExportTemplate()
     {
-        var rs = await ExecuteFunction(async (user, applicationId) =>
+        return await ExecuteFunction(async (user, applicationId) =>
         {
             var rootPath = Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", "template");
 
@@ -100,8 +98,6 @@ public class MetaFieldExportController : JobApiControllerBase
 
             return await Task.FromResult(res);
         });
-
-        return rs;
     }
 
     [HttpPost]
@@ -112,7 +108,7 @@ public class MetaFieldExportController : JobApiControllerBase
         // the file validated from an earlier upload today.
         var jobFile = new JobFileInfo(true, nameof(IMetaFieldExportService.GetValidatedFile), "validate-file", "validate_metafield_", ".xlsx");
 
-        var rs = await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
+        return await ExecuteJobFunction(jobFile, async (user, applicationId, jobFileInfo) =>
         {
             var pathUploadFile = ExportExcelHelper.GetPathByFile(jobFile.RootPath, model.File);
 
@@ -131,8 +127,6 @@ public class MetaFieldExportController : JobApiControllerBase
 
             return await Task.FromResult(job);
         });
-
-        return rs;
     }
 
     [HttpPost]
@@ -140,15 +134,12 @@ public class MetaFieldExportController : JobApiControllerBase
     [ProducesResponseType(typeof(ResponseObject<MetaFieldValidationResponseModel>), (int)HttpStatusCode.OK)]
     public async Task<IActionResult> GetListByFile([FromForm] MetaFieldIExportRequestModel model)
     {
-        var rs = await ExecuteFunction(async (user, applicationId) =>
+        return await ExecuteFunction(async (user, applicationId) =>
         {
             // Runs inside the request rather than as a job; the extracted fields are returned
             // directly.
-            var data = await _metaFieldExportService.ExtractMetaFields(model.File);
-            return data;
+            return await _metaFieldExportService.ExtractMetaFields(model.File);
         });
-
-        return rs;
     }
 
     [HttpPost]
@@ -156,7 +147,7 @@ public class MetaFieldExportController : JobApiControllerBase
     [ProducesResponseType(typeof(ResponseObject<JobResponse>), (int)HttpStatusCode.OK)]
     public async Task<IActionResult> ExportLayoutJson(Guid id, [FromQuery] bool force = true)
     {
-        var rs = await ExecuteFunction(async (user, applicationId) =>
+        return await ExecuteFunction(async (user, applicationId) =>
         {
             // An explicit application id from the request wins; otherwise the caller's own
             // application is used.
@@ -176,8 +167,6 @@ public class MetaFieldExportController : JobApiControllerBase
             res.Message = "Process queued.";
             return res;
         });
-
-        return rs;
     }
 
     [HttpPost]
@@ -185,7 +174,7 @@ public class MetaFieldExportController : JobApiControllerBase
     [ProducesResponseType(typeof(ResponseList<GALREVAN.Framework.Entities.Metadata.MetaField>), (int)HttpStatusCode.OK)]
     public async Task<IActionResult> LayoutJson([FromForm] FileRequestModel model)
     {
-        var rs = await ExecuteFunction(async (user, applicationId) =>
+        return await ExecuteFunction(async (user, applicationId) =>
         {
             var appId = applicationId ?? user.ApplicationId;
 
@@ -193,11 +182,7 @@ public class MetaFieldExportController : JobApiControllerBase
             // stream.
             var rootPath = SaveFileToDirectory(appId, model.File, "read");
 
-            var metaFields = await _metaFieldExportService.ReadJsonMetaFields(rootPath);
-
-            return metaFields;
+            return await _metaFieldExportService.ReadJsonMetaFields(rootPath);
         });
-
-        return rs;
     }
 }
