@@ -180,9 +180,9 @@ public class MetaFieldExportController : JobApiControllerBase
 
             // The upload is saved to disk first because ReadJsonMetaFields takes a path, not a
             // stream.
-            var rootPath = SaveFileToDirectory(appId, model.File, "read");
+            var filePath = SaveFileToDirectory(appId, model.File, "read");
 
-            return await _metaFieldExportService.ReadJsonMetaFields(rootPath);
+            return await _metaFieldExportService.ReadJsonMetaFields(filePath);
         });
     }
 }
