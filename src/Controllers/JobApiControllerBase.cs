@@ -31,7 +31,7 @@ public class JobApiControllerBase : JobBaseController
 
             if (HangfireHelper.IsJobRunning(jobFileInfo.FunctionName))
             {
-                return await Task.FromResult(JobResponse.CreateInQueueResponse("Job process is already in queue."));
+                return JobResponse.CreateInQueueResponse("Job process is already in queue.");
             }
 
             // Files live under wwwroot/{FolderFile}/{applicationId}, so each application gets its
@@ -51,14 +51,14 @@ public class JobApiControllerBase : JobBaseController
             // job.
             if (System.IO.File.Exists(filePath) && !jobFileInfo.Force)
             {
-                return await Task.FromResult(JobResponse.CreateFinishResponse(
+                return JobResponse.CreateFinishResponse(
                     "Job done"
                     , string.Empty
-                    , $"{Request.Scheme}://{Request.Host}/{jobFileInfo.FolderFile}/{appId}/{jobFileInfo.FileName}"));
+                    , $"{Request.Scheme}://{Request.Host}/{jobFileInfo.FolderFile}/{appId}/{jobFileInfo.FileName}");
             }
 
             var jobId = await func.Invoke(user, appId, jobFileInfo);
 
-            return await Task.FromResult(JobResponse.CreateQueuedResponse(string.Empty, jobId));
+            return JobResponse.CreateQueuedResponse(string.Empty, jobId);
         });
 }
