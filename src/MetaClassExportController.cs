@@ -92,7 +92,7 @@ public class MetaClassExportController : ApiControllerBase
                 {
                     ContentType = "application/xml",
                     Content = writer.ToString(),
-                    StatusCode = 200
+                    StatusCode = StatusCodes.Status200OK
                 };
             }
         });

@@ -36,7 +36,7 @@ public class MetaClassExportController : JobApiControllerBase
     }
 
     [HttpGet("as-xml")]
-    [ProducesResponseType(typeof(ResponsePagination<MetaClassResponseModel>), 200)]
+    [ProducesResponseType(typeof(ResponsePagination<MetaClassResponseModel>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ExportAsync([FromQuery] List<Guid> listId,
         [FromQuery] int page = 1
         , [FromQuery] int size = 20
@@ -70,11 +70,11 @@ public class MetaClassExportController : JobApiControllerBase
 
             // A ContentResult is returned so the XML text is sent as it is and not re-encoded by
             // the JSON formatter.
-            return new ContentResult() { ContentType = "application/xml", Content = text, StatusCode = 200 };
+            return new ContentResult() { ContentType = "application/xml", Content = text, StatusCode = StatusCodes.Status200OK };
         });
 
     [HttpGet("{id}/as-xml")]
-    [ProducesResponseType(typeof(ResponseObject<MetaClassResponseModel>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<MetaClassResponseModel>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ExportByIdAsync(Guid id) =>
         await ExecuteFunction(async (user, applicationId) =>
         {
@@ -96,11 +96,11 @@ public class MetaClassExportController : JobApiControllerBase
                 text = writer.ToString();
             }
 
-            return new ContentResult() { ContentType = "application/xml", Content = text, StatusCode = 200 };
+            return new ContentResult() { ContentType = "application/xml", Content = text, StatusCode = StatusCodes.Status200OK };
         });
 
     [HttpGet("{id}/as-csv")]
-    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ExportCsvByIdAsync(Guid id, [FromQuery] bool force)
     {
         // The id is part of the file name, so each class has its own daily file, while the
@@ -119,7 +119,7 @@ public class MetaClassExportController : JobApiControllerBase
     }
 
     [HttpGet("as-csv")]
-    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ExportCsvAsync([FromQuery] bool force, [FromQuery] List<Guid> listId,
     [FromQuery] int currentPage = 1
         , [FromQuery] int pageSize = 20

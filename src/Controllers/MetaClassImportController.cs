@@ -26,7 +26,7 @@ public class MetaClassImportController : JobApiControllerBase
     }
 
     [HttpPost("as-csv")]
-    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), 200)]
+    [ProducesResponseType(typeof(ResponseObject<MetaClassCsvImportExportResponse>), StatusCodes.Status200OK)]
     public async Task<IActionResult> ImportCsvAsync([FromForm] FileRequestModel model)
     {
         // Force is always true for imports, so every upload is saved and queued even if a file
